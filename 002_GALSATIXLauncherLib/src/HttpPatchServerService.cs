@@ -6,7 +6,7 @@ namespace GALSATIX.Launcher.Lib;
 /// </summary>
 public class HttpPatchServerService : IPatchServerService
 {
-    private const string PatchServerUrl = "https://patches.skyhold.example";
+    private readonly string PatchServerUrl = Environment.GetEnvironmentVariable("GALSATIX_PATCH_SERVER") ?? "https://patches.skyhold.example";
     private const string LauncherVersionPath = "/launcher/launcher.version";
     private const string PatchMapPath = "/patches/patches.map";
 
@@ -66,9 +66,9 @@ public class HttpPatchServerService : IPatchServerService
     public VersionIdentifier? GetNextClientVersionNumber(VersionIdentifier clientVersion)
     {
         // SingleOrDefault throws InvalidOperationException if two patches share a source version;
-        // with no match it returns the default patch, whose destination is 0.0.0 rather than null.
-        var patch = _versionMap.Patches.SingleOrDefault(p => p.SourceVersion == clientVersion);
-        return patch.DestinationVersion;
+        // with no match it returns null.
+        var patch = _versionMap.Patches.Cast<VersionMapPatch?>().SingleOrDefault(p => p!.Value.SourceVersion == clientVersion);
+        return patch?.DestinationVersion;
     }
 
     public async Task UpdateVersions()

@@ -1,3 +1,4 @@
+using System.Globalization;
 using CG.Web.MegaApiClient;
 
 namespace GALSATIX.Launcher.Lib;
@@ -105,9 +106,10 @@ public class MegaService
         var nodes = _client.GetNodesFromLink(folderLink);
         var nodeList = nodes.ToList();
         var contentDir = await GetSpecificNodeAsync(nodeList, folderPath);
-        // Picks the name that sorts last as plain text, so "v10" sorts before "v9"; First throws
-        // on an empty folder.
-        var latestFile = nodeList.Where(n => n.ParentId == contentDir.Id).OrderByDescending(n => n.Name).First();
+        // Picks the name that sorts last with runs of digits ordered by value, so "v10" sorts after
+        // "v9"; First throws on an empty folder.
+        var latestFile = nodeList.Where(n => n.ParentId == contentDir.Id)
+            .OrderByDescending(n => n.Name, StringComparer.Create(CultureInfo.InvariantCulture, CompareOptions.NumericOrdering)).First();
 
         return folderPath.TrimEnd('/') + '/' + latestFile.Name;
     }

@@ -20,13 +20,13 @@ public class ServerStatusService
 
         var localServers = Path.Combine(Environment.CurrentDirectory, "servers.json");
         var currentApiServer = Path.Combine(Environment.CurrentDirectory, "apiServer.txt");
-        // apiServer.txt, if present, replaces this default; its contents are used as-is, so a
-        // trailing newline or slash becomes part of the request URL.
+        // apiServer.txt, if present, replaces this default, without surrounding whitespace or a
+        // trailing slash.
         var apiServer = "https://portal.skyhold.example";
         
         if (File.Exists(currentApiServer))
         {
-            apiServer = await File.ReadAllTextAsync(currentApiServer, cancellationToken);
+            apiServer = (await File.ReadAllTextAsync(currentApiServer, cancellationToken)).Trim().TrimEnd('/');
         }
 
         if (File.Exists(localServers))

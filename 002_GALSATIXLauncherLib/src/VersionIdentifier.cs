@@ -1,3 +1,4 @@
+using System.Numerics;
 using System.Text;
 
 namespace GALSATIX.Launcher.Lib;
@@ -155,11 +156,10 @@ public struct VersionIdentifier : IEquatable<VersionIdentifier>, IComparable<Ver
 
         string? preRelease = default;
 
-        var splitOnHyphen = splitOnPlus[0].Split('-');
+        // Only the first hyphen ends the version core; "1.2.3-rc-1" has the pre-release "rc-1".
+        var splitOnHyphen = splitOnPlus[0].Split('-', 2);
         if (splitOnHyphen.Length >= 2)
         {
-            // Concat joins the parts with nothing between them, so "1.2.3-rc-1" gets the
-            // pre-release "rc1" and the hyphen is lost.
             preRelease = string.Concat(splitOnHyphen[1..]);
         }
 
@@ -242,7 +242,16 @@ public struct VersionIdentifier : IEquatable<VersionIdentifier>, IComparable<Ver
 
         if (PreRelease != other.PreRelease)
         {
-            throw new NotImplementedException("Support for pre-release version comparison is not implemented yet.");
+            // A pre-release is a single identifier: digits only compare by their number and sort
+            // before alphanumerics, which compare in ASCII order.
+            var isNumeric = PreRelease!.All(char.IsAsciiDigit);
+            var otherIsNumeric = other.PreRelease!.All(char.IsAsciiDigit);
+            if (isNumeric && otherIsNumeric)
+            {
+                return BigInteger.Parse(PreRelease!).CompareTo(BigInteger.Parse(other.PreRelease!));
+            }
+
+            return isNumeric != otherIsNumeric ? (isNumeric ? -1 : 1) : string.CompareOrdinal(PreRelease, other.PreRelease);
         }
         else
         {

@@ -21,7 +21,7 @@ public class WebpageNewsService : INewsService
     public async Task<NewsItem?> GetLatestNews(CancellationToken cancellationToken = default)
     {
         var title = string.Empty;
-        var weblog = await _httpClient.GetStringAsync("https://skyhold.example/changelog.md", cancellationToken);
+        var weblog = await _httpClient.GetStringAsync(Environment.GetEnvironmentVariable("GALSATIX_NEWS_URL") ?? "https://skyhold.example/changelog.md", cancellationToken);
         StringBuilder markdownResultBuilder = new();
         var lastLine = string.Empty;
         var date = DateTime.Today;
@@ -29,8 +29,7 @@ public class WebpageNewsService : INewsService
         {
             var frontMatter = false;
             var monthCount = 0;
-            // Stops after two "## " headings, so at most the newest section is gathered before the
-            // loop ends.
+            // Stops at the second "## " heading, so only the newest section is gathered.
             while (await reader.ReadLineAsync(cancellationToken) is { } raw && monthCount < 2)
             {
                 var line = raw.Trim();
@@ -53,6 +52,11 @@ public class WebpageNewsService : INewsService
                     }
                     else if (line.StartsWith("## "))
                     {
+                        if (monthCount == 1)
+                        {
+                            break;
+                        }
+
                         // When the heading is not a date the previous date is kept, which is today
                         // if no date has been parsed.
                         date = DateTime.TryParse(line[3..], out var tmpDate) ? tmpDate : date;
