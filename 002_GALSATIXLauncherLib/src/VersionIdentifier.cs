@@ -160,7 +160,7 @@ public struct VersionIdentifier : IEquatable<VersionIdentifier>, IComparable<Ver
         var splitOnHyphen = splitOnPlus[0].Split('-', 2);
         if (splitOnHyphen.Length >= 2)
         {
-            preRelease = string.Concat(splitOnHyphen[1..]);
+            preRelease = splitOnHyphen[1];
         }
 
         var splitForMajorMinorPatch = splitOnHyphen[0].Split('.');

@@ -43,11 +43,6 @@ public class MegaApiClient
 
         var root = new DirectoryInfo(Environment.GetEnvironmentVariable("MEGA_PUBLIC_FOLDER")
             ?? throw new InvalidOperationException("MEGA_PUBLIC_FOLDER is not set"));
-        if (!root.Exists)
-        {
-            throw new DirectoryNotFoundException(root.FullName);
-        }
-
         yield return new Node(".", null, root.Name, NodeType.Root, root.FullName);
         foreach (var entry in root.EnumerateFileSystemInfos("*", SearchOption.AllDirectories))
         {

@@ -30,7 +30,7 @@ public class WebpageNewsService : INewsService
             var frontMatter = false;
             var monthCount = 0;
             // Stops at the second "## " heading, so only the newest section is gathered.
-            while (await reader.ReadLineAsync(cancellationToken) is { } raw && monthCount < 2)
+            while (await reader.ReadLineAsync(cancellationToken) is { } raw)
             {
                 var line = raw.Trim();
                 if (line.StartsWith("---"))
