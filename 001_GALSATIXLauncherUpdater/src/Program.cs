@@ -60,12 +60,15 @@ class Program
         var launcherArchive = await DownloadLatestLauncher();
         if (launcherArchive == null)
         {
+            // The launcher was stopped above, so the old one is started again.
+            Process.Start(new ProcessStartInfo { FileName = launcherFile.FullName, UseShellExecute = true });
             return (int) ExitCode.FailedDownload;
         }
 
         var newLauncherTempDir = ExtractLauncher(launcherArchive);
         if (newLauncherTempDir == null || !newLauncherTempDir.Exists)
         {
+            Process.Start(new ProcessStartInfo { FileName = launcherFile.FullName, UseShellExecute = true });
             return (int) ExitCode.FailedExtract;
         }
 

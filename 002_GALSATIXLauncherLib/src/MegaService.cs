@@ -46,8 +46,8 @@ public class MegaService
     {
         await LoginIfNeededAsync();
 
-        var stream = await DownloadAsync(path);
-        var reader = new StreamReader(stream);
+        await using var stream = await DownloadAsync(path);
+        using var reader = new StreamReader(stream);
         return await reader.ReadToEndAsync();
     }
 

@@ -64,7 +64,7 @@ public class ServerStatusService
         }
 
         // Local entries come first, so on a case-insensitive name clash the local entry wins over
-        // the live one; a null ServerName throws here.
-        return serverStatuses.DistinctBy(x => x.ServerName.ToLower()).ToList();
+        // the live one; entries without a ServerName count as one name.
+        return serverStatuses.DistinctBy(x => x.ServerName?.ToLower()).ToList();
     }
 }

@@ -72,8 +72,8 @@ public struct VersionIdentifier : IEquatable<VersionIdentifier>, IComparable<Ver
     private string? _preRelease = null;
 
     /// <summary>
-    /// ASCII alphanumerics and hyphens only
-    /// Can't be empty if not null
+    /// Dot-separated identifiers of ASCII alphanumerics and hyphens only
+    /// Can't be empty if not null, nor can any identifier
     /// </summary>
     public string? PreRelease
     {
@@ -84,12 +84,12 @@ public struct VersionIdentifier : IEquatable<VersionIdentifier>, IComparable<Ver
             {
                 _preRelease = null;
             }
-            else if (value == string.Empty)
+            else if (value.Split('.').Contains(string.Empty))
             {
-                // An empty string is rejected, while null means no pre-release.
+                // An empty string or identifier is rejected, while null means no pre-release.
                 throw new ArgumentOutOfRangeException(nameof(value), value, "Pre-release identifiers must not be empty.");
             }
-            else if (!value.All(c => c == '-' || char.IsAsciiLetterOrDigit(c)))
+            else if (!value.All(c => c == '.' || c == '-' || char.IsAsciiLetterOrDigit(c)))
             {
                 throw new ArgumentOutOfRangeException(nameof(value), value, "Pre-release identifiers must comprise only ASCII alphanumerics and hyphens");
             }
@@ -242,16 +242,25 @@ public struct VersionIdentifier : IEquatable<VersionIdentifier>, IComparable<Ver
 
         if (PreRelease != other.PreRelease)
         {
-            // A pre-release is a single identifier: digits only compare by their number and sort
-            // before alphanumerics, which compare in ASCII order.
-            var isNumeric = PreRelease!.All(char.IsAsciiDigit);
-            var otherIsNumeric = other.PreRelease!.All(char.IsAsciiDigit);
-            if (isNumeric && otherIsNumeric)
+            // Dot-separated identifiers compare from left to right: digits only compare by their
+            // number and sort before alphanumerics, which compare in ASCII order; when all shared
+            // identifiers are equal, the shorter pre-release sorts first.
+            var identifiers = PreRelease!.Split('.');
+            var otherIdentifiers = other.PreRelease!.Split('.');
+            for (var i = 0; i < Math.Min(identifiers.Length, otherIdentifiers.Length); i++)
             {
-                return BigInteger.Parse(PreRelease!).CompareTo(BigInteger.Parse(other.PreRelease!));
+                var isNumeric = identifiers[i].All(char.IsAsciiDigit);
+                var otherIsNumeric = otherIdentifiers[i].All(char.IsAsciiDigit);
+                compareValue = isNumeric && otherIsNumeric
+                    ? BigInteger.Parse(identifiers[i]).CompareTo(BigInteger.Parse(otherIdentifiers[i]))
+                    : isNumeric != otherIsNumeric ? (isNumeric ? -1 : 1) : string.CompareOrdinal(identifiers[i], otherIdentifiers[i]);
+                if (compareValue != 0)
+                {
+                    return compareValue;
+                }
             }
 
-            return isNumeric != otherIsNumeric ? (isNumeric ? -1 : 1) : string.CompareOrdinal(PreRelease, other.PreRelease);
+            return identifiers.Length.CompareTo(otherIdentifiers.Length);
         }
         else
         {

@@ -28,6 +28,8 @@ public class VersionTests
     [InlineData("1.0.0-alpha", "1.0.0-beta")]
     [InlineData("1.0.0-2", "1.0.0-10")]
     [InlineData("1.0.0-99", "1.0.0-alpha")]
+    [InlineData("1.0.0-alpha.2", "1.0.0-alpha.10")]
+    [InlineData("1.0.0-alpha", "1.0.0-alpha.1")]
     [InlineData("1.0.0-rc", "1.0.0")]
     public void CompareTo_OrdersBySemanticVersionPrecedence(string lower, string higher)
     {
