@@ -13,8 +13,8 @@ launcher=$!
 disown
 echo "Stand-in launcher runs from $launcher_dir with process id $launcher"
 
-dotnet build "$repo/001_GALSATIXLauncherUpdater" -v quiet -nologo >/dev/null
-(cd "$launcher_dir" && "$repo/001_GALSATIXLauncherUpdater/bin/Debug/net10.0/GALSATIX.Launcher.Updater" "$launcher")
+dotnet build "$repo/src/GALSATIX.Launcher.Updater" -v quiet -nologo >/dev/null
+(cd "$launcher_dir" && "$repo/src/GALSATIX.Launcher.Updater/bin/Debug/net10.0/GALSATIX.Launcher.Updater" "$launcher")
 
 ls -lR "$launcher_dir"
 echo "Launcher processes now running from $launcher_dir:"
