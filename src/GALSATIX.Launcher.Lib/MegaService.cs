@@ -65,7 +65,6 @@ public class MegaService
     {
         // Leading and trailing slashes are ignored, so "/a/b/" and "a/b" resolve to the same node.
         var pathParts = path.Trim('/').Split('/');
-        var currentNodes = new List<INode>();
         // Walks down from the root one name at a time; each step must have exactly one child with
         // that name, and a duplicate name makes SingleOrDefault throw.
         var lastNode = nodes.Single(n => n.Type == NodeType.Root);
@@ -78,7 +77,6 @@ public class MegaService
                 throw new FileNotFoundException($"Unable to find the specified file {path}.", path);
             }
 
-            currentNodes.Add(currentNode);
             lastNode = currentNode;
         }
 
@@ -103,8 +101,7 @@ public class MegaService
 
         var folderLink = new Uri(PublicFilesUrl);
 
-        var nodes = _client.GetNodesFromLink(folderLink);
-        var nodeList = nodes.ToList();
+        var nodeList = _client.GetNodesFromLink(folderLink).ToList();
         var contentDir = await GetSpecificNodeAsync(nodeList, folderPath);
         // Picks the name that sorts last with runs of digits ordered by value, so "v10" sorts after
         // "v9"; First throws on an empty folder.
