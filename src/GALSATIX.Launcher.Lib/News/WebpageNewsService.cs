@@ -21,11 +21,11 @@ public class WebpageNewsService : INewsService
     public async Task<NewsItem?> GetLatestNews(CancellationToken cancellationToken = default)
     {
         var title = string.Empty;
-        var weblog = await _httpClient.GetStringAsync(Environment.GetEnvironmentVariable("GALSATIX_NEWS_URL") ?? "https://skyhold.example/changelog.md", cancellationToken);
+        var changelog = await _httpClient.GetStringAsync(Environment.GetEnvironmentVariable("GALSATIX_NEWS_URL") ?? "https://skyhold.example/changelog.md", cancellationToken);
         StringBuilder markdownResultBuilder = new();
         var lastLine = string.Empty;
         var date = DateTime.Today;
-        using (StringReader reader = new StringReader(weblog))
+        using (StringReader reader = new StringReader(changelog))
         {
             var frontMatter = false;
             var monthCount = 0;
@@ -65,7 +65,7 @@ public class WebpageNewsService : INewsService
                     }
                     else if (line != lastLine)
                     {
-                        markdownResultBuilder.AppendLine(line!);
+                        markdownResultBuilder.AppendLine(line);
                         lastLine = line;
                     }
                 }
